@@ -1,0 +1,8 @@
+namespace Fennelia.Networking.Commands
+{
+    public enum CommandProcessingMode
+    {
+        AllowAllCommands,
+        AllowOnlySyncCommands,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Fennelia.Networking
+{
+    public enum NetworkProtocol
+	{
+		TCP,
+		UDP,
+	}
+}
