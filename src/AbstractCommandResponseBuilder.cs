@@ -6,11 +6,6 @@ using Zenject;
 
 namespace Fennelia.Networking
 {
-    public interface IAbstractCommandResponseBuilder
-    {
-        
-    }
-    
     /// <summary>
     /// Type safe command response builder
     /// </summary>

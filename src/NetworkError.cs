@@ -33,5 +33,6 @@ namespace Fennelia.Networking
 		GameIsFull,
 		GameIsClosed,
 		GameDoesNotExist,
+		UnknownGame,
 	}
 }

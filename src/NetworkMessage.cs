@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Fennelia.Utilities;
 using UnityEngine;
-using UnityEngine.Serialization;
 
 namespace Fennelia.Networking
 {

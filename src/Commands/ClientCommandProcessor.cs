@@ -6,7 +6,6 @@ using System.Diagnostics;
 using Zenject;
 using ValueType = System.ValueType;
 using Time = UnityEngine.Time;
-using Object = UnityEngine.Object;
 using Fennelia.Utilities;
 
 namespace Fennelia.Networking.Commands

@@ -29,7 +29,7 @@ namespace Fennelia.Networking.Commands
         /// Returns the <see cref="ICommandRequestValidator">validator</see> that belongs to the specified <see cref="ICommandRequest">request</see>.
         /// If no validator exists for the request, null is used. The validator can be pulled from a cache.
         /// </summary>
-        (string, ICommandRequestValidator) SpawnValidator(ICommandRequest request);
+        (string identifier, ICommandRequestValidator validator) SpawnValidator(ICommandRequest request);
 
         /// <summary>
         /// Despawns the <see cref="ICommandRequestValidator">validator</see> that was spawned for a <see cref="ICommandRequest">request</see>.
@@ -42,7 +42,7 @@ namespace Fennelia.Networking.Commands
         /// Returns the <see cref="ICommandResponseBuilder">builder</see> that belongs to the specified <see cref="ICommandRequest">request</see>.
         /// If no builder exists for the request, null is used. The builder can be pulled from a cache.
         /// </summary>
-        (string, ICommandResponseBuilder) SpawnResponseBuilder(ICommandRequest request);
+        (string identifier, ICommandResponseBuilder responseBuilder) SpawnResponseBuilder(ICommandRequest request);
 
         /// <summary>
         /// Despawns the <see cref="ICommandResponseBuilder">builder</see> that was spawned for a <see cref="ICommandRequest">request</see>.
@@ -67,7 +67,7 @@ namespace Fennelia.Networking.Commands
         /// Returns the <see cref="ICommandResponseExecutor">executor</see> that belongs to the specified <see cref="ICommandResponse">response</see>.
         /// If no executor exists for the response, null is used. The executor can be pulled from a cache.
         /// </summary>
-        (string, ICommandResponseExecutor) SpawnResponseExecutor(ICommandResponse response);
+        (string identifier, ICommandResponseExecutor responseExecutor) SpawnResponseExecutor(ICommandResponse response);
 
         /// <summary>
         /// Despawns the <see cref="ICommandResponseExecutor">executor</see> that was spawned for a <see cref="ICommandResponse">response</see>.

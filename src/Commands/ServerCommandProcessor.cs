@@ -4,6 +4,7 @@ using Fennelia.Networking;
 using Fennelia.Networking.Games;
 using Fennelia.Networking.Games.Players;
 using Fennelia.Networking.Games.Teams;
+using Fennelia.Utilities;
 
 namespace Fennelia.Networking.Commands
 {
@@ -149,6 +150,7 @@ namespace Fennelia.Networking.Commands
             int index = _isCommandStatisticsCollectionEnabled ? _serverCommandAnalyzer.Start(identifier + ".Request") : 0;
 
             OnRequestProcessedStarted?.Invoke(request);
+            LogActivity(request);
 
             // Validation always runs here, even when skipValidation is set. skipValidation only
             // decides whether a failed result still goes on to building.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Fennelia.Utilities;
 using Zenject;
 
 namespace Fennelia.Networking.Games
