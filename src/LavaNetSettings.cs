@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Fennelia.Networking
@@ -9,14 +10,16 @@ namespace Fennelia.Networking
         private const string ClientCommandProcessorVerboseKey = "ClientCommandProcessorVerbose";
         private const string ServerCommandProcessorVerboseKey = "ServerCommandProcessorVerbose";
 
+        private static readonly Dictionary<string, bool> _values = new Dictionary<string, bool>();
+
         private static bool TryGet(string key, bool defaultValue = false)
         {
-            // The key is ignored, so every verbose flag always reads as false.
-            return defaultValue;
+            return _values.TryGetValue(key, out var value) ? value : defaultValue;
         }
         
         private static void TrySet(string key, bool value)
         {
+            _values[key] = value;
         }
         
         public static bool EnableClientVerboseLogging

@@ -176,9 +176,9 @@ namespace Fennelia.Networking.Commands
 
                 _commandSerializer.DespawnResponseBuilder(handle, builder);
 
-                // When validation is skipped, this returns the real validation result, so an
-                // unvalidated server request can report false even though its response was built.
-                return validationResult.success;
+                // The response was built, so processing succeeded, even when a skipped validation
+                // failed.
+                return true;
             }
 
             // Failed requests are still timed and stopped before the failure is reported.

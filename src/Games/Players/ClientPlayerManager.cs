@@ -8,7 +8,7 @@ using Zenject;
 namespace Fennelia.Networking.Games.Players
 {
     [Serializable]
-    internal class ClientPlayerManager : IClientPlayerManager
+    internal class ClientPlayerManager : IClientPlayerManager, IInitializable, IDisposable
     {        
         private INetworkClient _client;
         private IJsonSerializer _serializer;
@@ -98,11 +98,11 @@ namespace Fennelia.Networking.Games.Players
                 return _setupAsync;
             }
             
-            _setupAsync = new Async<ResponseCodes>();            
+            var setupAsync = _setupAsync = new Async<ResponseCodes>();            
             var data = new PlayerSetupData { name = name, addons = addons };
             var message = _serializer.ToJson(data);
             Send(new PlayerMessage(PlayerMessage.Identifiers.Setup, message));
-            return _setupAsync;
+            return setupAsync;
         }
         
         private void HandleSetup(PlayerMessage msg)

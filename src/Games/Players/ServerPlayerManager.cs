@@ -8,7 +8,7 @@ using Zenject;
 namespace Fennelia.Networking.Games.Players
 {
 	[Serializable]
-	internal class ServerPlayerManager : IServerPlayerManager
+	internal class ServerPlayerManager : IServerPlayerManager, IInitializable, IDisposable
 	{
 		public Action OnChanged { get; set; }
 		public Action<IPlayer> OnPlayerConnected { get; set; }
@@ -215,9 +215,12 @@ namespace Fennelia.Networking.Games.Players
 		}
 
 		// Server Methods
+		/// <summary>
+		/// Drops the player from the roster as a disconnect does; an id not in the roster does nothing.
+		/// </summary>
 		public void Kick(int clientID)
 		{
-			throw new NotImplementedException("Kick is not yet implemented");
+			if (_container.Get(clientID) != null) HandleClientDisconnected(clientID);
 		}
 
 		public void RefreshPlayerData(Player[] playerData)

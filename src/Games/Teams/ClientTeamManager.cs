@@ -12,7 +12,7 @@ namespace Fennelia.Networking.Games.Teams
     /// effect once the host replies or sends a sync.
     /// </summary>
     [Serializable]
-    internal class ClientTeamManager : IClientTeamManager
+    internal class ClientTeamManager : IClientTeamManager, IInitializable, IDisposable
     {
         private INetworkClient _client;
         private IJsonSerializer _serializer;
@@ -624,12 +624,13 @@ namespace Fennelia.Networking.Games.Teams
         }
 
         /// <summary>
-        /// Adds the given team to the end of the list.
+        /// Adds the given team to the end of the list along with an empty password.
         /// </summary>
         /// <returns>The added team, which one can then modify.</returns>
         public Team Add(Team team)
         {
             _teams.Add(team);
+            _passwords.Add(new PasswordContainer(team.TeamID));
             return team;
         }
 

@@ -10,7 +10,7 @@ using Zenject;
 namespace Fennelia.Networking.Games.Teams
 {
     [Serializable]
-    internal class ServerTeamManager : IServerTeamManager
+    internal class ServerTeamManager : IServerTeamManager, IInitializable, IDisposable
     {
         private INetworkServer _server;
         private IJsonSerializer _serializer;
@@ -232,16 +232,16 @@ namespace Fennelia.Networking.Games.Teams
                 {
                     ((Team)team).Color = int.Parse(msg.Data);
                     SignalChange();
-                    Send(clientID, new TeamMessage(TeamMessage.Identifiers.SetName, ResponseCodes.Success, msg.TeamID));
+                    Send(clientID, new TeamMessage(TeamMessage.Identifiers.SetColor, ResponseCodes.Success, msg.TeamID));
                 }
                 else
                 {
-                    Send(clientID, new TeamMessage(TeamMessage.Identifiers.SetName, ResponseCodes.InvalidRequest, msg.TeamID));                    
+                    Send(clientID, new TeamMessage(TeamMessage.Identifiers.SetColor, ResponseCodes.InvalidRequest, msg.TeamID));                    
                 }
             }
             else
             {
-                Send(clientID, new TeamMessage(TeamMessage.Identifiers.SetName, ResponseCodes.TeamNotFound, msg.TeamID));
+                Send(clientID, new TeamMessage(TeamMessage.Identifiers.SetColor, ResponseCodes.TeamNotFound, msg.TeamID));
             }
         }
         
