@@ -39,11 +39,11 @@ namespace Example
 
         public class Executor : AbstractCommandResponseExecutor<Response>
         {
-            public static Action<Response> Executed;
+            public static Action<Response, ExecutorInfo> Executed;
 
             protected override void Execute(Response response, ExecutorInfo info)
             {
-                Executed?.Invoke(response);
+                Executed?.Invoke(response, info);
             }
         }
     }
