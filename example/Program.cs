@@ -102,3 +102,11 @@ guestNet.currentGame.client.Teams.Join(3).Wait(code => Console.WriteLine($"Guest
 SayCommand.Executor.Executed = (said, info) => Console.WriteLine($"Command executed on the {(info.isMasterClient ? "host" : "guest")}'s client: client {said.fromClient} says \"{said.text}\"");
 guestNet.currentGame.client.Commands.SendRequest(new SayCommand.Request { text = "hi from the guest" });
 Frame(host, guest);
+
+// Shutdown: each peer's kernel disposes what is left.
+foreach (var peer in new[] { local, host, guest })
+{
+    peer.Resolve<DisposableManager>().Dispose();
+    peer.Resolve<DisposableManager>().LateDispose();
+}
+Console.WriteLine("Shut down");
