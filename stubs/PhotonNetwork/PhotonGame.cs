@@ -52,11 +52,11 @@ namespace Fennelia.Networking.Photon
         public Action<string[]> onPropertiesUpdated { get; set; }
 
         public string gameId => _room.Id;
-        public string gameName { get => _room.GameName; set => SetRoomProperty("gn", value); }
-        public string platformName { get => _room.PlatformName; set => SetRoomProperty("pn", value); }
+        public string gameName { get => _room.GameName; set => SetProperty("gn", value); }
+        public string platformName { get => _room.PlatformName; set => SetProperty("pn", value); }
         public byte gameType => _room.GameType;
-        public byte crossplayRealm { get => _room.CrossplayRealm; set => SetRoomProperty("cr", value); }
-        public bool isInviteOnly { get => _room.IsInviteOnly; set => SetRoomProperty("ivo", value); }
+        public byte crossplayRealm { get => _room.CrossplayRealm; set => SetProperty("cr", value); }
+        public bool isInviteOnly { get => _room.IsInviteOnly; set => SetProperty("ivo", value); }
         public string psSessionID { get; set; }
         public string ApplicationVersion => _room.ApplicationVersion;
         public NetworkRegion region => _room.Region;
@@ -90,31 +90,13 @@ namespace Fennelia.Networking.Photon
         /// <summary>
         /// The players' "elo" property, where they set one, else the default rating.
         /// </summary>
-        public int averageEloRating => (int)_room.Members.Average(member => member.PlayerProperties.TryGetValue("elo", out var elo) && elo is int rating ? rating : EloRating.Default);
+        public int averageEloRating => (int)_room.Members.Select(member => member.PlayerProperties.TryGetValue("elo", out var elo) && elo is int rating ? rating : EloRating.Default).DefaultIfEmpty(EloRating.Default).Average();
 
         public Dictionary<string, object> properties => _room.Properties;
 
-        public Async<AsyncNetworkResponse> SetProperty(string key, object value)
-        {
-            SetRoomProperty(key, value);
-            return PhotonNetworkManager.Succeed();
-        }
+        public Async<AsyncNetworkResponse> SetProperty(string key, object value) => PhotonNetworkManager.SetProperty(properties, key, value, _room.Changed);
 
-        public Async<AsyncNetworkResponse> RemoveProperty(string key)
-        {
-            if (!_room.Properties.Remove(key))
-            {
-                return PhotonNetworkManager.Fail(NetworkError.InvalidOperation);
-            }
-            _room.Changed(key);
-            return PhotonNetworkManager.Succeed();
-        }
-
-        private void SetRoomProperty(string key, object value)
-        {
-            _room.Properties[key] = value;
-            _room.Changed(key);
-        }
+        public Async<AsyncNetworkResponse> RemoveProperty(string key) => PhotonNetworkManager.RemoveProperty(properties, key, _room.Changed);
 
         /// <summary>
         /// Leaves the game: the others hear of it, and this view raises onDisconnected.
@@ -310,29 +292,16 @@ namespace Fennelia.Networking.Photon
         public bool isActive => _member.InRoom;
         public Dictionary<string, object> properties => _member.PlayerProperties;
 
-        public Async<AsyncNetworkResponse> SetProperty(string key, object value)
-        {
-            properties[key] = value;
-            Changed(key);
-            return PhotonNetworkManager.Succeed();
-        }
+        public Async<AsyncNetworkResponse> SetProperty(string key, object value) => PhotonNetworkManager.SetProperty(properties, key, value, Changed);
 
-        public Async<AsyncNetworkResponse> RemoveProperty(string key)
-        {
-            if (!properties.Remove(key))
-            {
-                return PhotonNetworkManager.Fail(NetworkError.InvalidOperation);
-            }
-            Changed(key);
-            return PhotonNetworkManager.Succeed();
-        }
+        public Async<AsyncNetworkResponse> RemoveProperty(string key) => PhotonNetworkManager.RemoveProperty(properties, key, Changed);
 
-        private void Changed(string key)
+        private void Changed(params string[] keys)
         {
             foreach (var view in _room.Members.Select(member => member.PlayerOf(_member)).ToArray())
             {
                 view.onUpdated.SafeInvoke();
-                view.onPropertiesUpdated.SafeInvoke(new[] { key });
+                view.onPropertiesUpdated.SafeInvoke(keys);
             }
         }
 

@@ -63,6 +63,24 @@ namespace Fennelia.Networking.Photon
 
         internal static Async<AsyncNetworkResponse> Fail(NetworkError error) => Async<AsyncNetworkResponse>.MakePrecompleted(new AsyncNetworkResponse(false, error));
 
+        /// <summary>
+        /// Game and player properties: a change is told to everyone who sees them; removing a
+        /// missing key fails.
+        /// </summary>
+        internal static Async<AsyncNetworkResponse> SetProperty(Dictionary<string, object> properties, string key, object value, Action<string[]> changed)
+        {
+            properties[key] = value;
+            changed(new[] { key });
+            return Succeed();
+        }
+
+        internal static Async<AsyncNetworkResponse> RemoveProperty(Dictionary<string, object> properties, string key, Action<string[]> changed)
+        {
+            if (!properties.Remove(key)) return Fail(NetworkError.InvalidOperation);
+            changed(new[] { key });
+            return Succeed();
+        }
+
         private Async<AsyncNetworkResponse<T>> Result<T>(T value, NetworkError error = NetworkError.Succcess)
         {
             Record(error);
