@@ -41,6 +41,13 @@ namespace LavaNet.Tests
             Assert.Equal(ResponseCodes.Success, Root.Result(Teams.SetId(1, 20)));
             Assert.Null(Teams.Get(1));
             Assert.Equal(0, Teams.Get(20).Client);
+            Assert.Equal(ResponseCodes.Success, Root.Result(Teams.Leave(20)));
+            Assert.Equal(ResponseCodes.WrongPassword, Root.Result(Teams.Join(20)));
+            Assert.Equal(ResponseCodes.Success, Root.Result(Teams.Join(20, "pw")));
+            Root.Result(Teams.Join(2));
+            Assert.Equal(ResponseCodes.Success, Root.Result(Teams.SetId(2, 21)));
+            Assert.Equal(ResponseCodes.Success, Root.Result(Teams.Leave(21)));
+            Assert.Equal(ResponseCodes.Success, Root.Result(Teams.Join(21)));
 
             Assert.Equal(ResponseCodes.Success, Root.Result(Teams.SetComputerControlled(20, true)));
             Assert.Equal(ResponseCodes.InvalidRequest, Root.Result(Teams.SetComputerControlled(20, true)));

@@ -686,6 +686,15 @@ namespace Fennelia.Networking.Games.Teams
             return false;
         }
 
+        /// <summary>
+        /// Gives a team a new ID; its password entry moves with it.
+        /// </summary>
+        public void SetTeamId(int teamID, int newTeamID)
+        {
+            Get(teamID).SetTeamId(newTeamID);
+            _passwords.Single(x => x.TeamID == teamID).TeamID = newTeamID;
+        }
+
         public bool CheckPassword(int teamID, string password)
         {
             // Unknown teams fail the check. A team with no password accepts only the empty string,

@@ -281,7 +281,7 @@ namespace Fennelia.Networking.Games.Teams
 
                 if (!All.Any(x => x.TeamID == newId) && team.ControlledByClient(clientID))
                 {
-                    ((Team)team).SetTeamId(int.Parse(msg.Data));
+                    _container.SetTeamId(msg.TeamID, newId);
                     SignalChange();
                     Send(clientID, new TeamMessage(TeamMessage.Identifiers.SetId, ResponseCodes.Success, msg.TeamID, msg.Data));
                 }
