@@ -9,10 +9,11 @@ namespace LavaNet.Tests
 {
     public class ContextTests
     {
-        public class Service : IDisposable
+        public class Service : IDisposable, ITickable
         {
             public readonly IJsonSerializer Serializer;
             public bool Disposed;
+            public int Ticks;
 
             public Service(IJsonSerializer serializer, [InjectOptional] IServer server)
             {
@@ -20,6 +21,8 @@ namespace LavaNet.Tests
             }
 
             public void Dispose() => Disposed = true;
+
+            public void Tick() => Ticks++;
         }
 
         [Fact]
@@ -38,6 +41,8 @@ namespace LavaNet.Tests
             Assert.NotSame(parent.GetInstance<Service>(), child.GetInstance<Service>());
             Assert.Same(root.Container.Resolve<IJsonSerializer>(), child.GetInstance<Service>().Serializer);
             Assert.False(child.HasInstance<IJsonSerializer>());
+            root.Tick();
+            Assert.Equal(1, child.GetInstance<Service>().Ticks);
 
             parent.Dispose();
 

@@ -24,6 +24,7 @@ namespace Fennelia.Networking.Containment
 		private bool _isDisposed;
 		private Managers _managers;
 		private List<IContext> _subContexts = new List<IContext>();
+		private bool _hasParent;
 
 		/// <summary>
 		/// Resolves DiContainer from this container's local bindings, not the parent's.
@@ -35,7 +36,7 @@ namespace Fennelia.Networking.Containment
 		{
 			_container = container;
 			// The managers come from the project container so that every context, however deeply
-			// nested, is ticked from one place.
+			// nested, is disposed from one place; a subcontext is ticked by its parent.
 			_managers = projectContainer.Instantiate<Managers>();
 		}
 
@@ -49,14 +50,17 @@ namespace Fennelia.Networking.Containment
 			_tickables = GetAllLocalTypes<ITickable>();
 			_lateTickables = GetAllLocalTypes<ILateTickable>();
 
-			// Registered for tick and dispose only after Initialize has run on the local bindings.
-			_managers.TickableManager.Add(this);
-			_managers.TickableManager.AddLate(this);
-			_managers.DisposableManager.Add(this);
-			_managers.DisposableManager.AddLate(this);
-
 			// Register ourselves with any parent context
 			RegisterSelfWithParent();
+
+			// Registered for tick and dispose only after Initialize has run on the local bindings.
+			if (!_hasParent)
+			{
+				_managers.TickableManager.Add(this);
+				_managers.TickableManager.AddLate(this);
+			}
+			_managers.DisposableManager.Add(this);
+			_managers.DisposableManager.AddLate(this);
 		}
 
 		public void RegisterSubContext(IContext context)
@@ -114,8 +118,11 @@ namespace Fennelia.Networking.Containment
 				_lateTickables.Clear();
 				_subContexts.Clear();
 
-				_managers.TickableManager.Remove(this);
-				_managers.TickableManager.RemoveLate(this);
+				if (!_hasParent)
+				{
+					_managers.TickableManager.Remove(this);
+					_managers.TickableManager.RemoveLate(this);
+				}
 				// Only the early dispose hook is removed here; LateDispose is still called, and it
 				// only clears lists.
 				_managers.DisposableManager.Remove(this);
@@ -169,6 +176,7 @@ namespace Fennelia.Networking.Containment
 				if (_container.Resolve(context) is IContext parent)
 				{
 					parent.RegisterSubContext(this);
+					_hasParent = true;
 				}
 			}
 		}
