@@ -27,6 +27,9 @@ namespace LavaNet.Tests
             var properties = new Root().CreateLocalGame().properties;
             var calls = new List<string>();
             Action onScore = () => calls.Add("score");
+            Action once = null;
+            once = () => { calls.Add("once"); properties.UnregisterForUpdates(once); };
+            properties.RegisterForUpdates("score", once);
             properties.RegisterForUpdates("score", onScore);
             properties.OnUpdated += () => calls.Add("any");
 
@@ -34,14 +37,14 @@ namespace LavaNet.Tests
             Assert.Equal(5, properties.Get<int>("score"));
             Assert.Null(properties.Get<string>("score"));
             Root.Result(properties.Set("other", 1));
-            Assert.Equal(new[] { "score", "any", "any" }, calls);
+            Assert.Equal(new[] { "once", "score", "any", "any" }, calls);
 
             properties.UnregisterForUpdates(onScore);
             Assert.True(Root.Result(properties.Remove("score")).success);
             Assert.Equal(0, properties.Get<int>("score"));
             var missing = Root.Result(properties.Remove("score"));
             Assert.Equal((false, nameof(NetworkError.InvalidOperation)), (missing.success, missing.error));
-            Assert.Equal(new[] { "score", "any", "any", "any" }, calls);
+            Assert.Equal(new[] { "once", "score", "any", "any", "any" }, calls);
         }
 
         [Fact]

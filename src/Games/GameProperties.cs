@@ -97,7 +97,7 @@ namespace Fennelia.Networking.Games
         {
             foreach (object key in changedKeys)
             {
-                foreach (Action callback in GetCallbackList(key))
+                foreach (Action callback in GetCallbackList(key).ToArray())
                 {
                     callback?.Invoke();
                 }
