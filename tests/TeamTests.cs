@@ -91,10 +91,13 @@ namespace LavaNet.Tests
         {
             Assert.Equal(8, ServerTeams.Add("Blues").TeamID);
             Assert.Equal("Blues", Teams.Get(8).Name);
+            Assert.Equal(9, ServerTeams.Add(9).Color);
+            Assert.Null(ServerTeams.Add(9));
+            Assert.Equal(10, ServerTeams.Add("").TeamID);
             Assert.Equal(15, ServerTeams.Add(15).Color);
             var added = new Team(16);
             Assert.Same(added, ServerTeams.Add(added));
-            Assert.Equal(11, Teams.Count);
+            Assert.Equal(13, Teams.Count);
 
             Assert.Equal(ResponseCodes.Success, ServerTeams.ForceJoin(0, 16));
             Assert.Equal(ResponseCodes.InvalidRequest, ServerTeams.ForceJoin(0, 16));

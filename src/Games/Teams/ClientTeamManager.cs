@@ -601,11 +601,11 @@ namespace Fennelia.Networking.Games.Teams
         }
 
         /// <summary>
-        /// Takes the next free ID and then advances it. The counter advances even if the base Add
-        /// rejects the ID and returns null.
+        /// Takes the next free ID and then advances it.
         /// </summary>
         public override Team Add()
         {
+            while (Contains(_nextTeamID)) _nextTeamID++;
             var team = Add(_nextTeamID);
             _nextTeamID++;
             return team;

@@ -26,6 +26,7 @@ namespace Fennelia.Networking.Games.Teams
 
         public virtual Team Add()
         {
+            while (Contains(_nextTeamID)) _nextTeamID++;
             var team = Add(_nextTeamID);
             _nextTeamID++;
             return team;
@@ -33,6 +34,7 @@ namespace Fennelia.Networking.Games.Teams
 
         public virtual Team Add(int teamID)
         {
+            if (Contains(teamID)) return null;
             var team = new Team(teamID) {Color = teamID};
             _teams.Add(team);
             return team;
