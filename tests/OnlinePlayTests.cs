@@ -35,6 +35,7 @@ namespace LavaNet.Tests
             Assert.Equal(new[] { "Hosty", "Guesty" }, guest.Game.client.Players.All.Select(p => p.Name));
 
             Assert.Equal(ResponseCodes.Success, Root.Result(guest.Game.client.Teams.Join(3)));
+            Assert.Equal(ResponseCodes.InvalidRequest, Root.Result(host.Game.client.Teams.Join(3)));
             Assert.Equal(2, host.Game.client.Teams.Get(3).Client);
             Assert.Equal(ResponseCodes.InvalidRequest, Root.Result(guest.Game.client.Teams.SetComputerControlled(3, true)));
             Assert.Equal(ResponseCodes.InvalidRequest, Root.Result(guest.Game.client.Teams.Kick(3)));
@@ -80,6 +81,11 @@ namespace LavaNet.Tests
 
             Assert.Equal(2, host.Game.client.Teams.Get(3).Client);
             Assert.Equal(new[] { 3 }, guest.Game.client.Teams.Joined.Select(t => t.TeamID));
+
+            Root.Result(guest.LavaNet.LeaveOnlineGame());
+            host.Game.server.Teams.Remove(3);
+            Assert.True(guest.Join(code).success);
+            Assert.Equal(7, guest.Game.client.Teams.Count);
         }
 
         [Fact]

@@ -57,7 +57,6 @@ namespace Fennelia.Networking.Games.Teams
                     ForceJoin(clientID, teamID);
                 }
                 _reconnectMapping.Remove(clientID);
-                return;
             }
             
             Sync(clientID);
@@ -130,7 +129,7 @@ namespace Fennelia.Networking.Games.Teams
 
             if (team != null)
             {
-                if (!team.ControlledByClient(clientID))
+                if (!team.HasClient)
                 {
                     if (_container.CheckPassword(msg.TeamID, msg.Data))
                     {
