@@ -179,7 +179,7 @@ namespace Fennelia.Networking
             {
                 if (response.success)
                 {
-                    HandleGameDisbanded(currentGame);
+                    if (currentGame != null) HandleGameDisbanded(currentGame);
                     async.Complete(new AsyncNetworkResponse(true));
                     return;
                 }
@@ -210,12 +210,12 @@ namespace Fennelia.Networking
             }
             else
             {
-                // A client game completes only once both players and teams have synced; the
-                // counter reaches 2 after one sync of each.
-                int syncCount = 0;
+                // A client game completes only once both players and teams have synced.
+                bool playersSynced = false, teamsSynced = false;
                 currentGame.client.Players.OnSynced += () =>
                 {
-                    if (++syncCount == 2)
+                    playersSynced = true;
+                    if (teamsSynced)
                     {
                         async.Complete(new AsyncNetworkResponse<IGame>(true, currentGame));
                     }
@@ -223,7 +223,8 @@ namespace Fennelia.Networking
                 
                 currentGame.client.Teams.OnSynced += () =>
                 {
-                    if (++syncCount == 2)
+                    teamsSynced = true;
+                    if (playersSynced)
                     {
                         async.Complete(new AsyncNetworkResponse<IGame>(true, currentGame));
                     }

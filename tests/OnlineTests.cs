@@ -85,8 +85,12 @@ namespace LavaNet.Tests
             var guest = new Root(_cloud).Connect("guest");
             var join = guest.LavaNet.JoinOnlineGame(hostGame.gameCode);
             Assert.Null(Root.Result(join).value);
+            hostGame.client.Players.Setup("Hosty", 0);
+            int teamsOnCompletion = -1;
+            join.Wait(response => teamsOnCompletion = response.value.client.Teams.Count);
 
             guest.Tick();
+            Assert.Equal(8, teamsOnCompletion);
 
             var guestGame = Root.Result(join).value;
             Assert.Same(guestGame, guest.Game);
@@ -102,7 +106,9 @@ namespace LavaNet.Tests
             AsyncNetworkResponse<IGame> JoinNew(IGame game) => new Root(_cloud).Connect("joiner" + Guid.NewGuid()).Join(game?.gameCode ?? "NOGAME");
 
             var other = new Root(_cloud).Connect("other").Host(Root.Settings(version: "0.0.0-other"));
-            Assert.Equal(NetworkError.FailedToJoinBecauseOfApplicationVersionMismatch, JoinNew(other).error);
+            var mismatched = new Root(_cloud).Connect("mismatched");
+            Assert.Equal(NetworkError.FailedToJoinBecauseOfApplicationVersionMismatch, mismatched.Join(other.gameCode).error);
+            Assert.True(Root.Result(mismatched.LavaNet.LeaveOnlineGame()).success);
             Assert.Equal(NetworkError.GameDoesNotExist, JoinNew(null).error);
 
             var closed = new Root(_cloud).Connect("closer").Host();
