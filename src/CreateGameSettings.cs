@@ -15,36 +15,34 @@ namespace Fennelia.Networking
 
         public void SetGameName(string gameName)
         {
-            // Each setter uses Dictionary.Add, so calling it twice throws ArgumentException for
-            // the duplicate key.
-            CustomProperties.Add("gn", gameName);
+            CustomProperties["gn"] = gameName;
         }
 
         public void SetIsInviteOnly(bool isInviteOnly)
         {
-            CustomProperties.Add("ivo", isInviteOnly);
+            CustomProperties["ivo"] = isInviteOnly;
         }
 
         public void SetPlatformName(string platformName)
         {
-            CustomProperties.Add("pn", platformName);
+            CustomProperties["pn"] = platformName;
         }
 
         public void SetApplicationVersion(string version)
         {
             // Joining checks this value against Application.version, so it should be set to the
             // creator's version.
-            CustomProperties.Add("av", version);
+            CustomProperties["av"] = version;
         }
 
         public void SetGameType(byte gameType)
         {
-            CustomProperties.Add("gt", gameType);
+            CustomProperties["gt"] = gameType;
         }
 
         public void SetCrossplayRealm(byte realm)
         {
-            CustomProperties.Add("cr", realm);
+            CustomProperties["cr"] = realm;
         }
     }
 }

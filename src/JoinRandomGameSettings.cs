@@ -13,7 +13,7 @@ namespace Fennelia.Networking
         public void SetApplicationVersion(string version)
         {
             // Random joins then match only games created with the same version value.
-            ExpectedCustomProperties.Add("av", version);
+            ExpectedCustomProperties["av"] = version;
         }
     }
 }

@@ -156,8 +156,8 @@ namespace Fennelia.Networking.Commands
         }
 
         /// <summary>
-        /// Takes an executor from the pool before the mode check, so an aborted response returns
-        /// early without despawning that executor.
+        /// Takes an executor from the pool before the mode check; an aborted response hands it
+        /// straight back.
         /// </summary>
         private void ExecuteResponse(ICommandResponse response)
         {
@@ -185,6 +185,7 @@ namespace Fennelia.Networking.Commands
             if (!executeCommand)
             {
                 Log("<color=magenta><b>!</b> Response Execution</color> was <color=red>ABORTED</color>: <color=cyan>" + typeIdentifier + "</color>");
+                _commandSerializer.DespawnResponseExecutor(typeIdExecutor2.Item1, executor);
                 return;
             }
 

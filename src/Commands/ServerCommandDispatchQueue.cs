@@ -322,17 +322,16 @@ namespace Fennelia.Networking.Commands
             
             if (_isCommandStatisticsCollectionEnabled)
             {
-                // Multiply by 2 due to the use of Encoding.UTF8.GetBytes below
-                serverCommandAnalyzer.AppendSizeInBytes(analysisId, serializedResponse.Length * 2);
+                serverCommandAnalyzer.AppendSizeInBytes(analysisId, System.Text.Encoding.UTF8.GetByteCount(serializedResponse));
             }
             
             var networkMessage = new NetworkMessage("cmd", identifier, System.Text.Encoding.UTF8.GetBytes(serializedResponse), _networkServer.ShouldCompressMessages);
 
             if (_isCommandStatisticsCollectionEnabled)
             {
-                // Without compression, this repeats the uncompressed estimate, so the printed
-                // saving is 0%.
-                serverCommandAnalyzer.AppendCompressedSizeInBytes(analysisId, _networkServer.ShouldCompressMessages ? networkMessage.Data.Length : serializedResponse.Length * 2);
+                // Without compression, this repeats the uncompressed size, so the printed saving is
+                // 0%.
+                serverCommandAnalyzer.AppendCompressedSizeInBytes(analysisId, _networkServer.ShouldCompressMessages ? networkMessage.Data.Length : System.Text.Encoding.UTF8.GetByteCount(serializedResponse));
             }
 
             return networkMessage;

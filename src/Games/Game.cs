@@ -114,8 +114,8 @@ namespace Fennelia.Networking.Games
         }
         
         /// <summary>
-        /// onPlayerJoined is not unsubscribed here. Leave runs before Dispose; onDisbanded fires
-        /// after teardown, while IsActive is already false.
+        /// Leave runs before Dispose; onDisbanded fires after teardown, while IsActive is already
+        /// false.
         /// </summary>
         public void Disband()
         {
@@ -124,6 +124,7 @@ namespace Fennelia.Networking.Games
                 _networkGame.onDisconnected -= HandleGameDisconnected;
                 _networkGame.onHostChanged -= HandleHostChanged;
                 _networkGame.onPlayerLeft -= HandlePlayerLeft;
+                _networkGame.onPlayerJoined -= HandlePlayerJoined;
             }
             
             DisposeServer();

@@ -91,6 +91,7 @@ namespace Fennelia.Networking.Games.Players
 		private void HandleClientDisconnected(int clientID)
 		{
 			if (!_server.isActive) return;
+			_connectingClients.Remove(clientID);
 			var player = _container.Get(clientID);
 
 			if (player != null)
