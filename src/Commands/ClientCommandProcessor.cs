@@ -115,10 +115,10 @@ namespace Fennelia.Networking.Commands
 
             // The validator is pooled per type identifier; Item1 is the key it must be returned
             // under. If Validate throws, the validator is not returned to its pool.
-            var typeIdValidator2 = _commandSerializer.SpawnValidator(request);
-            var validator = typeIdValidator2.Item2;
+            var typeIdValidator = _commandSerializer.SpawnValidator(request);
+            var validator = typeIdValidator.Item2;
             var result = validator.Validate(request, _networkClient.localPlayerId, validationInfo);
-            _commandSerializer.DespawnValidator(typeIdValidator2.Item1, validator);
+            _commandSerializer.DespawnValidator(typeIdValidator.Item1, validator);
 
             return result;
         }
@@ -162,8 +162,8 @@ namespace Fennelia.Networking.Commands
         private void ExecuteResponse(ICommandResponse response)
         {
             var type = response.GetType();
-            (string, ICommandResponseExecutor) typeIdExecutor2 = _commandSerializer.SpawnResponseExecutor(response);
-            var executor = typeIdExecutor2.Item2;
+            (string, ICommandResponseExecutor) typeIdExecutor = _commandSerializer.SpawnResponseExecutor(response);
+            var executor = typeIdExecutor.Item2;
 
             bool executeCommand = false;
 
@@ -185,7 +185,7 @@ namespace Fennelia.Networking.Commands
             if (!executeCommand)
             {
                 Log("<color=magenta><b>!</b> Response Execution</color> was <color=red>ABORTED</color>: <color=cyan>" + typeIdentifier + "</color>");
-                _commandSerializer.DespawnResponseExecutor(typeIdExecutor2.Item1, executor);
+                _commandSerializer.DespawnResponseExecutor(typeIdExecutor.Item1, executor);
                 return;
             }
 
@@ -210,7 +210,7 @@ namespace Fennelia.Networking.Commands
             // in Execute skips both.
             OnResponseExecuted.SafeInvoke(response);
 
-            _commandSerializer.DespawnResponseExecutor(typeIdExecutor2.Item1, executor);
+            _commandSerializer.DespawnResponseExecutor(typeIdExecutor.Item1, executor);
         }
 
         /// <summary>

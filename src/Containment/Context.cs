@@ -42,9 +42,9 @@ namespace Fennelia.Networking.Containment
 
 		public void Initialize()
 		{
-			foreach (var ititializable in GetAllLocalTypes<IInitializable>())
+			foreach (var initializable in GetAllLocalTypes<IInitializable>())
 			{
-				ititializable.Initialize();
+				initializable.Initialize();
 			}
 
 			_tickables = GetAllLocalTypes<ITickable>();

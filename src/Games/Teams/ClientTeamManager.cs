@@ -277,8 +277,8 @@ namespace Fennelia.Networking.Games.Teams
 
             // The request code is always Success; the host's reply carries the real code. The
             // password travels as the message's string field.
-            var ids = new TeamMessage(TeamMessage.Identifiers.Join, ResponseCodes.Success, teamID, password);
-            Send(ids);
+            var message = new TeamMessage(TeamMessage.Identifiers.Join, ResponseCodes.Success, teamID, password);
+            Send(message);
 
             return async;
         }
@@ -313,8 +313,8 @@ namespace Fennelia.Networking.Games.Teams
             var async = new Async<ResponseCodes>();
             _leaveAsyncs.Add(teamID, async);
 
-            var ids = new TeamMessage(TeamMessage.Identifiers.Leave, ResponseCodes.Success, teamID, "");
-            Send(ids);
+            var message = new TeamMessage(TeamMessage.Identifiers.Leave, ResponseCodes.Success, teamID, "");
+            Send(message);
 
             return async;
         }
@@ -348,8 +348,8 @@ namespace Fennelia.Networking.Games.Teams
             var async = new Async<ResponseCodes>();
             _passwordAsyncs.Add(teamID, async);
 
-            var ids = new TeamMessage(TeamMessage.Identifiers.SetPassword, ResponseCodes.Success, teamID, password);
-            Send(ids);
+            var message = new TeamMessage(TeamMessage.Identifiers.SetPassword, ResponseCodes.Success, teamID, password);
+            Send(message);
 
             return async;
         }
@@ -383,8 +383,8 @@ namespace Fennelia.Networking.Games.Teams
             var async = new Async<ResponseCodes>();
             _nameAsyncs.Add(teamID, async);
 
-            var ids = new TeamMessage(TeamMessage.Identifiers.SetName, ResponseCodes.Success, teamID, name);
-            Send(ids);
+            var message = new TeamMessage(TeamMessage.Identifiers.SetName, ResponseCodes.Success, teamID, name);
+            Send(message);
 
             return async;
         }
@@ -420,8 +420,8 @@ namespace Fennelia.Networking.Games.Teams
 
             // The color is sent as its decimal text, e.g. 3 becomes "3"; the host has to parse it
             // back.
-            var ids = new TeamMessage(TeamMessage.Identifiers.SetColor, ResponseCodes.Success, teamID, color.ToString());
-            Send(ids);
+            var message = new TeamMessage(TeamMessage.Identifiers.SetColor, ResponseCodes.Success, teamID, color.ToString());
+            Send(message);
 
             return async;
         }
@@ -457,14 +457,14 @@ namespace Fennelia.Networking.Games.Teams
             var async = new Async<ResponseCodes>();
             _computerControlledAsyncs.Add(teamID, async);
 
-            var ids = new TeamMessage(
+            var message = new TeamMessage(
                 TeamMessage.Identifiers.SetComputerControlled,
                 ResponseCodes.Success,
                 teamID,
                 isComputerControlled.ToString()
             );
 
-            Send(ids);
+            Send(message);
 
             return async;
         }
@@ -497,8 +497,8 @@ namespace Fennelia.Networking.Games.Teams
             var async = new Async<ResponseCodes>();
             _kickAsyncs.Add(teamID, async);
 
-            var ids = new TeamMessage(TeamMessage.Identifiers.Kick, ResponseCodes.Success, teamID, "");
-            Send(ids);
+            var message = new TeamMessage(TeamMessage.Identifiers.Kick, ResponseCodes.Success, teamID, "");
+            Send(message);
 
             return async;
         }
@@ -534,8 +534,8 @@ namespace Fennelia.Networking.Games.Teams
             var async = new Async<ResponseCodes>();
             _setIdAsyncs.Add(teamID, async);
 
-            var ids = new TeamMessage(TeamMessage.Identifiers.SetId, ResponseCodes.Success, teamID, newTeamId.ToString());
-            Send(ids);
+            var message = new TeamMessage(TeamMessage.Identifiers.SetId, ResponseCodes.Success, teamID, newTeamId.ToString());
+            Send(message);
 
             return async;
         }
@@ -658,10 +658,10 @@ namespace Fennelia.Networking.Games.Teams
             var success = base.Remove(teamID);
             if (success)
             {
-                var passContId = _passwords.FindIndex(x => x.TeamID == teamID);
-                if (passContId >= 0)
+                var passwordIndex = _passwords.FindIndex(x => x.TeamID == teamID);
+                if (passwordIndex >= 0)
                 {
-                    _passwords.RemoveAt(passContId);
+                    _passwords.RemoveAt(passwordIndex);
                 }
             }
 
@@ -672,10 +672,10 @@ namespace Fennelia.Networking.Games.Teams
         {
             // SingleOrDefault throws if two entries share the team ID, so the one-entry-per-team
             // rule must hold.
-            var passGroup = _passwords.SingleOrDefault(x => x.TeamID == teamID);
-            if (passGroup != null)
+            var passwordContainer = _passwords.SingleOrDefault(x => x.TeamID == teamID);
+            if (passwordContainer != null)
             {
-                passGroup.Password = password;
+                passwordContainer.Password = password;
                 // An empty password clears the protected flag, so "" means no password. This
                 // throws if an entry exists without a matching team.
                 Get(teamID).IsPasswordProtected = password != "";
@@ -699,10 +699,10 @@ namespace Fennelia.Networking.Games.Teams
         {
             // Unknown teams fail the check. A team with no password accepts only the empty string,
             // which matches Join's default argument.
-            var passGroup = _passwords.SingleOrDefault(x => x.TeamID == teamID);
-            if (passGroup != null)
+            var passwordContainer = _passwords.SingleOrDefault(x => x.TeamID == teamID);
+            if (passwordContainer != null)
             {
-                return passGroup.Password == password;
+                return passwordContainer.Password == password;
             }
 
             return false;
