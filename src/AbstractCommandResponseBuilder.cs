@@ -52,7 +52,6 @@ namespace Fennelia.Networking
                 _containers.Clear();
                 
                 async.Complete(completeCount);
-                return;
             });
 
             return async;

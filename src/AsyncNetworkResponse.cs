@@ -25,7 +25,7 @@ namespace Fennelia.Networking
             this.success = success;
             this.value = value;
             // Same rule as the non-generic response: success with Unknown becomes Succcess.
-            this.error = error == NetworkError.Unknown && success ? NetworkError.Succcess : error;;
+            this.error = error == NetworkError.Unknown && success ? NetworkError.Succcess : error;
         }
     }
 }

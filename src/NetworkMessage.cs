@@ -63,7 +63,7 @@ namespace Fennelia.Networking
         
         public override string ToString()
         {
-            return string.Format("NetworkMessage({0}, {1}))\n{2}", (object) this.Identifier, (object) this.LogMessage, (object) this.Data);
+            return string.Format("NetworkMessage({0}, {1}))\n{2}", this.Identifier, this.LogMessage, this.Data);
         }
         
         public static bool operator ==(NetworkMessage msg1, NetworkMessage msg2)

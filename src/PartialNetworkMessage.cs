@@ -117,7 +117,7 @@ namespace Fennelia.Networking
             int totalLength = toSplit.Length;
             // Example: 20000 bytes with chunk size 8191 gives 3 chunks of 8191, 8191 and 3618
             // bytes.
-            int numberOfChunks = Mathf.CeilToInt((float) totalLength / (float) chunkSize);
+            int numberOfChunks = Mathf.CeilToInt((float) totalLength / chunkSize);
             List<byte[]> list = new List<byte[]>(numberOfChunks);
             int remaining = totalLength;
             for (int index = 0; index < numberOfChunks; ++index)

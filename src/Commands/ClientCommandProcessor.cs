@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using System.Diagnostics;
 using Zenject;
-using ValueType = System.ValueType;
 using Time = UnityEngine.Time;
 using Fennelia.Utilities;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Zenject;
 using UnityEngine;
-using Object = System.Object;
 using Time = UnityEngine.Time;
 using Fennelia.GameConfig;
 using Fennelia.Utilities;

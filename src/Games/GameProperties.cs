@@ -146,15 +146,10 @@ namespace Fennelia.Networking.Games
         {
             if (_networkGame.properties.TryGetValue(key, out var objValue))
             {
-                T value;
-                if (objValue is T variable)
+                if (objValue is T value)
                 {
-                    value = variable;
-                } else
-                {
-                    return default(T);
+                    return value;
                 }
-                return value;
             }
             return default(T);
         }

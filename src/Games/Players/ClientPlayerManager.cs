@@ -133,8 +133,7 @@ namespace Fennelia.Networking.Games.Players
         {
             get
             {
-                IPlayer[] items = _container.Players.ToArray();
-                return items;
+                return _container.Players.ToArray();
             }
         }
 

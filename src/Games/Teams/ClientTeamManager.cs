@@ -46,7 +46,7 @@ namespace Fennelia.Networking.Games.Teams
         /// </summary>
         public void Initialize()
         {
-            _client.onMessageReceived += new System.Action<NetworkMessage>(HandleMessageReceived);
+            _client.onMessageReceived += HandleMessageReceived;
         }
 
         public Action OnSynced { get; set; }
@@ -57,9 +57,7 @@ namespace Fennelia.Networking.Games.Teams
         /// </summary>
         public void Dispose()
         {
-            // A new delegate for the same instance method compares equal to the one added in
-            // Initialize, so this unsubscribes it.
-            _client.onMessageReceived -= new System.Action<NetworkMessage>(HandleMessageReceived);
+            _client.onMessageReceived -= HandleMessageReceived;
 
             _joinAsyncs?.Clear();
             _leaveAsyncs?.Clear();
@@ -259,16 +257,14 @@ namespace Fennelia.Networking.Games.Teams
             var team = Get(teamID);
             if (team == null)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
             }
 
             // Joining a team the local player already controls is rejected locally without
             // contacting the host.
             if (team.ControlledByClient(_client.localPlayerId))
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
             }
 
 
@@ -298,16 +294,14 @@ namespace Fennelia.Networking.Games.Teams
             var team = Get(teamID);
             if (team == null)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
             }
 
             // Only teams the local player controls can be left. The same rule applies to password,
             // name and ID changes.
             if (!Joined.Contains(team))
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
             }
 
             var async = new Async<ResponseCodes>();
@@ -335,14 +329,12 @@ namespace Fennelia.Networking.Games.Teams
             var team = Get(teamID);
             if (team == null)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
             }
 
             if (!Joined.Contains(team))
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
             }
 
             var async = new Async<ResponseCodes>();
@@ -370,14 +362,12 @@ namespace Fennelia.Networking.Games.Teams
             var team = Get(teamID);
             if (team == null)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
             }
 
             if (!Joined.Contains(team))
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
             }
 
             var async = new Async<ResponseCodes>();
@@ -405,14 +395,12 @@ namespace Fennelia.Networking.Games.Teams
             var team = Get(teamID);
             if (team == null)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
             }
 
             if (!Joined.Contains(team))
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
             }
 
             var async = new Async<ResponseCodes>();
@@ -442,16 +430,14 @@ namespace Fennelia.Networking.Games.Teams
             var team = Get(teamID);
             if (team == null)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
             }
 
             // Only the master client may change computer control or kick; other clients get
             // InvalidRequest without a message being sent.
             if (!_client.isMasterClient)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
             }
 
             var async = new Async<ResponseCodes>();
@@ -484,14 +470,12 @@ namespace Fennelia.Networking.Games.Teams
             var team = Get(teamID);
             if (team == null)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
             }
 
             if (!_client.isMasterClient)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
             }
 
             var async = new Async<ResponseCodes>();
@@ -521,14 +505,12 @@ namespace Fennelia.Networking.Games.Teams
             var team = Get(teamID);
             if (team == null)
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.TeamNotFound);
             }
 
             if (!Joined.Contains(team))
             {
-                var asyncFailure = Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
-                return asyncFailure;
+                return Async<ResponseCodes>.MakePrecompleted(ResponseCodes.InvalidRequest);
             }
 
             var async = new Async<ResponseCodes>();
