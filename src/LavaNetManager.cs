@@ -237,7 +237,7 @@ namespace Fennelia.Networking
         private static void AddTeams(IGame game)
         {
             // Eight unnamed teams are always added for a hosted game.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < LavaNetConstants.MAX_TEAMS; i++)
             {
                 game.server.Teams.Add("");
             }

@@ -113,7 +113,7 @@ namespace Fennelia.Networking.Games.Players
 		{
 			if (!_server.isActive) return;
 
-			if (msg.Identifier == "player-manager")
+			if (msg.Identifier == PlayerMessage.NetworkIdentifier)
 			{
 				// A second JSON layer: the NetworkMessage body wraps a PlayerMessage, whose Data
 				// wraps the setup payload.
@@ -173,7 +173,7 @@ namespace Fennelia.Networking.Games.Players
 		private void Send(int clientID, PlayerMessage message)
 		{
 			var json = _serializer.ToJson(message);
-			var msg = new NetworkMessage("player-manager", GetPlayerLogMessage(message), System.Text.Encoding.UTF8.GetBytes(json),
+			var msg = new NetworkMessage(PlayerMessage.NetworkIdentifier, GetPlayerLogMessage(message), System.Text.Encoding.UTF8.GetBytes(json),
 				_server.ShouldCompressMessages);
 			_server.Send(clientID, msg);
 		}
@@ -181,7 +181,7 @@ namespace Fennelia.Networking.Games.Players
 		private void SendAll(PlayerMessage message)
 		{
 			var json = _serializer.ToJson(message);
-			var msg = new NetworkMessage("player-manager", GetPlayerLogMessage(message), System.Text.Encoding.UTF8.GetBytes(json),
+			var msg = new NetworkMessage(PlayerMessage.NetworkIdentifier, GetPlayerLogMessage(message), System.Text.Encoding.UTF8.GetBytes(json),
 				_server.ShouldCompressMessages);
 			_server.SendAll(msg);
 		}

@@ -75,7 +75,7 @@ namespace Fennelia.Networking.Games.Teams
         /// </summary>
         private void HandleMessageReceived(NetworkMessage msg)
         {
-            if (msg.Identifier != "team-manager")
+            if (msg.Identifier != TeamMessage.NetworkIdentifier)
             {
                 return;
             }
@@ -230,7 +230,7 @@ namespace Fennelia.Networking.Games.Teams
             var json = _serializer.ToJson(teamMessage);
 
             var netMessage = new NetworkMessage(
-                "team-manager",
+                TeamMessage.NetworkIdentifier,
                 $"TeamMessage.{teamMessage.Identifier.ToString()}",
                 System.Text.Encoding.UTF8.GetBytes(json),
                 _client.ShouldCompressMessages

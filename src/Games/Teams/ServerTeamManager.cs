@@ -85,7 +85,7 @@ namespace Fennelia.Networking.Games.Teams
         
         private void HandleMessageReceived(int clientID, NetworkMessage msg)
         {
-            if (msg.Identifier != "team-manager")
+            if (msg.Identifier != TeamMessage.NetworkIdentifier)
             {
                 return;
             }
