@@ -19,15 +19,15 @@ namespace Fennelia.Networking
         /// The returned count is the number of queued entries that were processed, and it completes
         /// only after BuildAsync completes.
         /// </summary>
-        public Async<int> Build(ICommandRequest r, int clientID)
+        public Async<int> Build(ICommandRequest request, int clientID)
         {
             Async<int> async = new Async<int>();
 
             // Build the real way
-            Build((T) r, clientID);
+            Build((T) request, clientID);
             
             // and wait for the sub-async
-            BuildAsync((T) r, clientID).Wait(() =>
+            BuildAsync((T) request, clientID).Wait(() =>
             {
                 int completeCount = 0;
                 for (int i = 0; i < _containers.Count; i++)

@@ -20,6 +20,6 @@ namespace Fennelia.Networking
         /// Builds a number of responses to be processed on the server and and sent over the network.
         /// The function should return the number of responses added to it, that should be sent over the network. 
         /// </summary>
-		Async<int> Build(ICommandRequest response, int clientID);
+		Async<int> Build(ICommandRequest request, int clientID);
 	}
 }

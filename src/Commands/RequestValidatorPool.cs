@@ -7,7 +7,7 @@ namespace Fennelia.Networking.Commands
 		private readonly string _identifier;
 		private CommandFactory _commandFactory;
 
-		private Queue<ICommandRequestValidator> _inactiveBuilders = new Queue<ICommandRequestValidator>();
+		private Queue<ICommandRequestValidator> _inactiveValidators = new Queue<ICommandRequestValidator>();
 
 		public RequestValidatorPool(string identifier, CommandFactory commandFactory)
 		{
@@ -17,9 +17,9 @@ namespace Fennelia.Networking.Commands
 
 		public ICommandRequestValidator Spawn()
 		{
-			if (_inactiveBuilders.Count > 0)
+			if (_inactiveValidators.Count > 0)
 			{
-				return _inactiveBuilders.Dequeue();
+				return _inactiveValidators.Dequeue();
 			}
 
 			return _commandFactory.CreateRequestValidator(_identifier);
@@ -29,9 +29,9 @@ namespace Fennelia.Networking.Commands
 		/// There is no cap and no duplicate check; returning the same instance twice lets two
 		/// callers get it at once.
 		/// </summary>
-		public void Despawn(ICommandRequestValidator responseBuilder)
+		public void Despawn(ICommandRequestValidator validator)
 		{
-			_inactiveBuilders.Enqueue(responseBuilder);
+			_inactiveValidators.Enqueue(validator);
 		}
 	}
 }

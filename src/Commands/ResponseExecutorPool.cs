@@ -12,7 +12,7 @@ namespace Fennelia.Networking.Commands
         /// <summary>
         /// Unbounded pool with no duplicate check, so each executor must be despawned only once.
         /// </summary>
-        private Queue<ICommandResponseExecutor> _inactiveBuilders = new Queue<ICommandResponseExecutor>();
+        private Queue<ICommandResponseExecutor> _inactiveExecutors = new Queue<ICommandResponseExecutor>();
 
         public ResponseExecutorPool(string identifier, CommandFactory commandFactory)
         {
@@ -26,17 +26,17 @@ namespace Fennelia.Networking.Commands
         /// </summary>
         public ICommandResponseExecutor Spawn()
         {
-            if (_inactiveBuilders.Count > 0)
+            if (_inactiveExecutors.Count > 0)
             {
-                return _inactiveBuilders.Dequeue();
+                return _inactiveExecutors.Dequeue();
             }
 
             return _commandFactory.CreateResponseExecutor(_identifier);
         }
 
-        public void Despawn(ICommandResponseExecutor responseBuilder)
+        public void Despawn(ICommandResponseExecutor executor)
         {
-            _inactiveBuilders.Enqueue(responseBuilder);
+            _inactiveExecutors.Enqueue(executor);
         }
     }
 }
